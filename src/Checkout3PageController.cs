@@ -3,8 +3,6 @@ using Misalio.CheckoutPageData;
 using Misalio.CheckoutPageData3;
 using Misalio.Model;
 using Misalio.Storyboards;
-using Misalio.Svg;
-using Misalio.Widgets;
 using Utils;
 
 namespace CalroVio.NewPages

@@ -159,6 +159,39 @@ namespace CalroVio.NewPages
             {
                 this._owner = owner;
             }
+
+            public override void OnEvent(AGestureEvent gestureEvent)
+            {
+                switch (gestureEvent)
+                {
+                    case FingerDownEvent fe:
+                        _down = true;
+                        _downY = fe.Y;
+                        _bottom = _owner.Constraints.Bottom ?? 0;
+                        break;
+                    case FingerMoveEvent me when _down:
+                        // Only a downward drag moves the sheet; it never rises above its place.
+                        _owner.Constraints.Bottom = _bottom - Math.Max(0, me.Y - _downY);
+                        break;
+                    case FingerUpEvent fe when _down:
+                        _down = false;
+                        // A release past a third of the sheet's height hides it, leaving the offset
+                        // for OnVisibleChanged to reset; a shorter drag puts it back.
+                        if (fe.Y - _downY > _owner.Height / 3)
+                        {
+                            _owner.Visible = false;
+                        }
+                        else
+                        {
+                            _owner.Constraints.Bottom = _bottom;
+                        }
+                        break;
+                    case FingerCancelEvent when _down:
+                        _down = false;
+                        _owner.Constraints.Bottom = _bottom;
+                        break;
+                }
+            }
         }
     }
 }

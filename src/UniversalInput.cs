@@ -133,8 +133,7 @@ internal class UniversalInputBuilder {
                 Widgets = (input, arrow)
             };
 
-            // The whole row gets a button gesture, but _arrowAction is not attached to it here.
-            gridWidget.Gestures.Add(new DefaultButtonGesture(gridWidget));
+            gridWidget.Gestures.Add(new DefaultButtonGesture(gridWidget) { Click = _arrowAction });
             
             rightInput = gridWidget;
         } else if (_rightAction.Item1 != null) {
