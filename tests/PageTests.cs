@@ -43,25 +43,7 @@ public class PageTests
 
     private Task CheckoutLoaded() => Until(() => _flow.IsCompleted || _app.Storyboard.Current is Checkout3PageController && Texts.Contains(" USD"));
 
-    /// <summary>Clicks the button with the text or icon, or the button gesture of its row.</summary>
-    private void Tap(string text)
-    {
-        var widget = DefaultPageWidgetBase.All(Page).First(w => w is TextWidget t && t.Text == text || w is ButtonWidget b && b.Icon?.Name == text);
-        for (; ; widget = widget.Parent)
-        {
-            if (widget is ButtonWidget button && (button.ClickAction != null || button.Command.Count > 0))
-            {
-                button.ClickAction?.Invoke();
-                button.Command.ForEach(action => action());
-                return;
-            }
-            if (widget.Gestures.OfType<DefaultButtonGesture>().FirstOrDefault() is { } gesture)
-            {
-                gesture.Click();
-                return;
-            }
-        }
-    }
+    private void Tap(string text) => Screen.Tap(Page, text);
 
     [Fact]
     public async Task FlowOpensDebugPageThenCheckoutAndOrderDetails()
@@ -169,5 +151,16 @@ public class PageTests
         Assert.Equal(!annotation, DefaultPageWidgetBase.All(Page).OfType<CheckboxImageWidget>().Single().Checked.Value);
         Tap("arrow_back.png");
         await CheckoutLoaded();
+    }
+
+    [Fact]
+    public void NestedLoadingStaysShownUntilTheLastEnds()
+    {
+        var controller = new DebugPageController(new MisalioServicesContainer { ImageRepository = new(), PlatformInfo = _platform, Notifications = new() });
+        var outer = controller.LoadingUsing();
+        controller.LoadingUsing().Dispose();
+        Assert.True(controller.Page._loading.Visible);
+        outer.Dispose();
+        Assert.False(controller.Page._loading.Visible);
     }
 }
