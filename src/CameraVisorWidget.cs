@@ -101,7 +101,7 @@ namespace CalroVio.NewPages
             var y2 = _rect.Y + _rect.Height - 5;
             (dh.Units as List<AVisualUnit>)?.Add(
                 new ShapeUnit((0, 0), (0, 0, 0, 63), [
-                    new Polyline((w, 0), (w, h), (0, h), (0, 0), (x1, y1), (x1, y2), (x2, y2), (x2, y1), (x1, y1))
+                    new Polyline((0, 0), (w, 0), (w, h), (0, h), (0, 0), (x1, y1), (x1, y2), (x2, y2), (x2, y1), (x1, y1))
                     ])
                 );
 

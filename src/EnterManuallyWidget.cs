@@ -129,6 +129,7 @@ namespace CalroVio.NewPages
             if (string.IsNullOrEmpty(v))
             {
                 _clear.Visible = false;
+                _textChanged("");
                 return;
             }
             _clear.Visible = true;
@@ -143,8 +144,8 @@ namespace CalroVio.NewPages
                 // the end.
                 _input.Selection = (Math.Min(f, next.Length), Math.Min(t, next.Length));
             }
-            // Called with the filtered text even when nothing changed, but not for empty input,
-            // which returns early.
+            // Called with the filtered text even when nothing changed; empty input is passed on as
+            // "" above.
             _textChanged(next);
         }
 

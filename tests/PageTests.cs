@@ -154,6 +154,15 @@ public class PageTests
     }
 
     [Fact]
+    public void TappingAnArrowDownFieldRunsItsAction()
+    {
+        var opened = false;
+        var field = new UniversalInputBuilder(new ImageRepository()).WithArrowDown(() => opened = true).Build();
+        Screen.Tap(field, "arrow_down.png");
+        Assert.True(opened);
+    }
+
+    [Fact]
     public void NestedLoadingStaysShownUntilTheLastEnds()
     {
         var controller = new DebugPageController(new MisalioServicesContainer { ImageRepository = new(), PlatformInfo = _platform, Notifications = new() });

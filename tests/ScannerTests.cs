@@ -20,6 +20,9 @@ public class ScannerTests
         await Task.Delay(100);
         Assert.Equal("978123x456789", input.Text);
         Assert.Equal("978123x456789", entered.Last());
+        Screen.Tap(sheet, "clear_all_text.png");
+        await Task.Delay(100);
+        Assert.Equal("", entered.Last());
     }
 
     [Fact]
@@ -29,8 +32,8 @@ public class ScannerTests
         var camera = DefaultPageWidgetBase.All(visor).OfType<CameraScannerWidget>().Single();
         camera.FrameValue.Value = new FrameResult(480, 640, new DetectorResult(480, [], []));
         Assert.Equal(new Vector2(570, 760), camera.Size);
-        var hole = DefaultPageWidgetBase.All(visor).OfType<CanvasWidget>().Single().Drawn.OfType<ShapeUnit>().Single().Lines[0].Points[4..8];
-        Assert.Equal([new(20, 220), new(20, 540), new(340, 540), new(340, 220)], hole);
+        var dimmed = DefaultPageWidgetBase.All(visor).OfType<CanvasWidget>().Single().Drawn.OfType<ShapeUnit>().Single().Lines[0].Points;
+        Assert.Equal([new(0, 0), new(360, 0), new(360, 760), new(0, 760), new(0, 0), new(20, 220), new(20, 540), new(340, 540), new(340, 220), new(20, 220)], dimmed);
     }
 
     [Fact]
