@@ -34,13 +34,13 @@ namespace CalroVio.NewPages
             // Two-line sample text used only to measure a two-line title height; the title is then
             // fixed at that height and ellipsized, so longer titles are cut rather than growing
             // the popup.
-            const string longTextAmple = "fjhasgdkfjh asjhdfgkaj\najsdf hsagduyy hsdgajhs";
+            const string longTextSample = "fjhasgdkfjh asjhdfgkaj\najsdf hsagduyy hsdgajhs";
             // Item2 of the measured size is the height; the font and size here must match the
             // title's or the reserved height will be wrong.
-            var textHeight = imageRepository.Normal.MeasureText(longTextAmple, FontSize: 16).Item2;
+            var textHeight = imageRepository.Normal.MeasureText(longTextSample, FontSize: 16).Item2;
 
             _title = new TextWidget {
-                Text = longTextAmple,
+                Text = longTextSample,
                 TextColor = (40, 40, 40),
                 Font = imageRepository.Normal,
                 FontSize = 16,

@@ -127,7 +127,7 @@ namespace CalroVio.NewPages
             // Moves the drawing from camera space into canvas space, in case the two widgets are
             // offset.
             var cameraToCanvas = _camera.Position - _canvas.Position;
-            var octh = new CustomTransformedDrawHelper(
+            var cameraDrawHelper = new CustomTransformedDrawHelper(
                 dh, dh.Width, dh.Height,
                 v =>
                 {
@@ -140,19 +140,19 @@ namespace CalroVio.NewPages
             {
                 // The label sits at the midpoint of the P1 to P3 diagonal, which is the centre of
                 // the quad.
-                octh.DrawText((barcode.P1.X + barcode.P3.X) * 0.5f, (barcode.P1.Y + barcode.P3.Y) * 0.5f, (255, 255, 0), barcode.Value);
-                octh.DrawLine(barcode.P1.X, barcode.P1.Y, barcode.P2.X, barcode.P2.Y, 1, (255, 255, 0));
-                octh.DrawLine(barcode.P2.X, barcode.P2.Y, barcode.P3.X, barcode.P3.Y, 1, (255, 255, 0));
-                octh.DrawLine(barcode.P3.X, barcode.P3.Y, barcode.P4.X, barcode.P4.Y, 1, (255, 255, 0));
-                octh.DrawLine(barcode.P4.X, barcode.P4.Y, barcode.P1.X, barcode.P1.Y, 1, (255, 255, 0));
+                cameraDrawHelper.DrawText((barcode.P1.X + barcode.P3.X) * 0.5f, (barcode.P1.Y + barcode.P3.Y) * 0.5f, (255, 255, 0), barcode.Value);
+                cameraDrawHelper.DrawLine(barcode.P1.X, barcode.P1.Y, barcode.P2.X, barcode.P2.Y, 1, (255, 255, 0));
+                cameraDrawHelper.DrawLine(barcode.P2.X, barcode.P2.Y, barcode.P3.X, barcode.P3.Y, 1, (255, 255, 0));
+                cameraDrawHelper.DrawLine(barcode.P3.X, barcode.P3.Y, barcode.P4.X, barcode.P4.Y, 1, (255, 255, 0));
+                cameraDrawHelper.DrawLine(barcode.P4.X, barcode.P4.Y, barcode.P1.X, barcode.P1.Y, 1, (255, 255, 0));
             }
-            foreach (var barcode in frameResult.DetectorResult.TextBlocks)
+            foreach (var textBlock in frameResult.DetectorResult.TextBlocks)
             {
-                octh.DrawText((barcode.P1.X + barcode.P3.X) * 0.5f, (barcode.P1.Y + barcode.P3.Y) * 0.5f, (0, 255, 255), barcode.Text);
-                octh.DrawLine(barcode.P1.X, barcode.P1.Y, barcode.P2.X, barcode.P2.Y, 1, (0, 255, 255));
-                octh.DrawLine(barcode.P2.X, barcode.P2.Y, barcode.P3.X, barcode.P3.Y, 1, (0, 255, 255));
-                octh.DrawLine(barcode.P3.X, barcode.P3.Y, barcode.P4.X, barcode.P4.Y, 1, (0, 255, 255));
-                octh.DrawLine(barcode.P4.X, barcode.P4.Y, barcode.P1.X, barcode.P1.Y, 1, (0, 255, 255));
+                cameraDrawHelper.DrawText((textBlock.P1.X + textBlock.P3.X) * 0.5f, (textBlock.P1.Y + textBlock.P3.Y) * 0.5f, (0, 255, 255), textBlock.Text);
+                cameraDrawHelper.DrawLine(textBlock.P1.X, textBlock.P1.Y, textBlock.P2.X, textBlock.P2.Y, 1, (0, 255, 255));
+                cameraDrawHelper.DrawLine(textBlock.P2.X, textBlock.P2.Y, textBlock.P3.X, textBlock.P3.Y, 1, (0, 255, 255));
+                cameraDrawHelper.DrawLine(textBlock.P3.X, textBlock.P3.Y, textBlock.P4.X, textBlock.P4.Y, 1, (0, 255, 255));
+                cameraDrawHelper.DrawLine(textBlock.P4.X, textBlock.P4.Y, textBlock.P1.X, textBlock.P1.Y, 1, (0, 255, 255));
             }
         }
 

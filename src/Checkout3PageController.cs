@@ -186,10 +186,10 @@ namespace CalroVio.NewPages
 				var products = new List<SubmitRequest.Product>();
 				foreach (var item in _cart.Items)
 				{
-					var qtites = await _bookInfoService.SplitByLevelsAsync(item.ISBN13.Value, item.Quantity, item.FirstInCart);
+					var quantities = await _bookInfoService.SplitByLevelsAsync(item.ISBN13.Value, item.Quantity, item.FirstInCart);
 					// The list index becomes the product level, so each split quantity is sent as
 					// its own product with level 0, 1 and so on.
-					for (int i = 0; i < qtites.Count; i++)
+					for (int i = 0; i < quantities.Count; i++)
 					{
 						var product = new SubmitRequest.Product()
 						{
@@ -197,7 +197,7 @@ namespace CalroVio.NewPages
 							condition = MisalioApi.GetApiCondition(item.Condition),
 							level = i,
 							isbn13 = item.ISBN13.Value.Value,
-							qty = qtites[i]
+							qty = quantities[i]
 						};
 						products.Add(product);
 					}
@@ -215,7 +215,7 @@ namespace CalroVio.NewPages
 				// submitted.
 				var orderOffer = _totalOfferWithBonus;
 
-				//subbmit
+				//submit
 				var res = await MisalioApi.Submit(new SubmitRequest()
 				{
 					bonusId = _bonus?.bonusId,

@@ -19,13 +19,13 @@ internal class DebugPageWidget : DefaultPageWidgetBase {
     public DebugPageWidget(MisalioServicesContainer servicesContainer) : base(servicesContainer.ImageRepository, servicesContainer.PlatformInfo) {
         _servicesContainer = servicesContainer;
         var imageRepository = servicesContainer.ImageRepository;
-        var safeAreaBottom = (float)servicesContainer.PlatformInfo.SafeAreaInsetsTop;
+        var safeAreaTop = (float)servicesContainer.PlatformInfo.SafeAreaInsetsTop;
         
         var border = new BorderWidget {
             FillColor = (244, 244, 244)
         };
         
-        var headerWidget = new DefaultWhiteTopMenuWidget(imageRepository, safeAreaBottom) {
+        var headerWidget = new DefaultWhiteTopMenuWidget(imageRepository, safeAreaTop) {
             Title = "Debug",
             BackArrowAction = () => {
                 Listener?.Back();

@@ -38,7 +38,7 @@ internal class OrderDetailsItemWidget : OverflowWidget {
             Widgets = (title, priceWidget)
         };
         
-        var leftGrid = new VerticalGridWidget {
+        var textGrid = new VerticalGridWidget {
             Spacing = 3,
             Widgets = (titleGrid, new KeyValuePairWidget {
                 LabelText = "ISBN13",
@@ -49,18 +49,18 @@ internal class OrderDetailsItemWidget : OverflowWidget {
             })
         };
         
-        var rightTop = new ImageWithAutoLoadWidget(imageRepository) {
+        var cover = new ImageWithAutoLoadWidget(imageRepository) {
             ImageUrl = desc.ImageUrl, 
             Constraints = { Width = 62 }
         };
 
-        var rightGrid = new HorizontalGridWidget {
+        var bookGrid = new HorizontalGridWidget {
             Spacing = 10,
-            Widgets = (rightTop, leftGrid),
+            Widgets = (cover, textGrid),
             Constraints = { Height = 78 }
         };
 
-        var rightGrid2 = new VerticalGridWidget {
+        var detailsGrid = new VerticalGridWidget {
             Spacing = 2,
             Widgets = (new KeyValuePairWidget {
                 LabelText = "Quantity",
@@ -73,7 +73,7 @@ internal class OrderDetailsItemWidget : OverflowWidget {
         
         var mainStack = new VerticalGridWidget {
             Spacing = 10,
-            Widgets = (rightGrid, rightGrid2),
+            Widgets = (bookGrid, detailsGrid),
             Padding = (0, 0, 0, 24)
         };
 

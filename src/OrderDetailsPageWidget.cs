@@ -15,26 +15,26 @@ namespace CalroVio.NewPages;
 internal class OrderDetailsPageWidget : DefaultPageWidgetBase {
     private readonly ImageRepository _imageRepository;
     private readonly VerticalStackWidget _stack;
-    private readonly CartDetailsWidget _cartDelails;
+    private readonly CartDetailsWidget _cartDetails;
     public OrderDetailsPageController Listener;
 
     public OrderDetailsPageWidget(ImageRepository imageRepository, IPlatformInfo platformInfo) : base(imageRepository, null) {
         _imageRepository = imageRepository;
-        // The top safe-area inset is passed on as the header's offset despite the local name.
-        var safeAreaBottom = (float)platformInfo.SafeAreaInsetsTop;
+        // The top safe-area inset is passed on as the header's offset.
+        var safeAreaTop = (float)platformInfo.SafeAreaInsetsTop;
         
         var border = new BorderWidget {
             FillColor = (255, 255, 255)
         };
         
-        var headerWidget = new DefaultWhiteTopMenuWidget(imageRepository, safeAreaBottom) {
+        var headerWidget = new DefaultWhiteTopMenuWidget(imageRepository, safeAreaTop) {
             Title = "Order details",
             BackArrowAction = () => Listener?.OnClose()
         };
 
         var cartGradient = new GradientWidget();
         
-        _cartDelails = new CartDetailsWidget();
+        _cartDetails = new CartDetailsWidget();
 
         _stack = new VerticalStackWidget {
             Padding = (15, 24, 15, -10),
@@ -46,7 +46,7 @@ internal class OrderDetailsPageWidget : DefaultPageWidgetBase {
         };
 
         var content = new VerticalGridWidget {
-            Widgets = (_cartDelails, cartGradient, scroll)
+            Widgets = (_cartDetails, cartGradient, scroll)
         };
         
         var layout = new DefaultContentPageLayoutWidget(platformInfo, headerWidget, content, null);
@@ -64,6 +64,6 @@ internal class OrderDetailsPageWidget : DefaultPageWidgetBase {
     }
 
     internal void SetPrice(double totalPrice, int totalQuantity) {
-        _cartDelails.SetInfo(totalPrice, totalQuantity);
+        _cartDetails.SetInfo(totalPrice, totalQuantity);
     }
 }

@@ -79,7 +79,7 @@ internal class UniversalInputBuilder {
             
             input = textInput;
         } else {
-            var _text = new TextWidget {
+            var text = new TextWidget {
                 TextColor = ImageRepository.ColorBlackText80,
                 FontSize = 16,
                 Font = _imageRepository.OpenSans400,
@@ -89,14 +89,14 @@ internal class UniversalInputBuilder {
 
             // Without a hint the read-only field is a bare text widget.
             if (string.IsNullOrEmpty(_hintText)) {
-                getInputText = () => _text.Text;
-                setInputText = s => _text.Text = s;
+                getInputText = () => text.Text;
+                setInputText = s => text.Text = s;
                 // Read-only variants cannot take focus, so setting Focused on them does nothing.
                 setInputFocused = null;
                 
-                input = _text;
+                input = text;
             } else {
-                var _hint = new TextWidget {
+                var hint = new TextWidget {
                     Text = _hintText,
                     TextColor = ImageRepository.ColorBlackText40,
                     FontSize = 16,
@@ -105,17 +105,17 @@ internal class UniversalInputBuilder {
                     Ellipsize = true
                 };
                 
-                getInputText = () => _text.Text;
+                getInputText = () => text.Text;
                 setInputText = s => {
-                        _text.Text = s;
+                        text.Text = s;
                         // The hint stays under the text and shows only while the text is null or
                         // empty.
-                        _hint.Visible = string.IsNullOrEmpty(s);
+                        hint.Visible = string.IsNullOrEmpty(s);
                     };
                 setInputFocused = null;
                 
                 input = new OverflowWidget {
-                    Widgets = (_hint, _text)
+                    Widgets = (hint, text)
                 };
             }
         }
