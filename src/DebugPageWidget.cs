@@ -114,7 +114,7 @@ internal class DebugPageWidget : DefaultPageWidgetBase {
     }
 
     private static ButtonWidget SecondaryButton(string title, System.Action action) {
-        var but = new ButtonWidget {
+        return new ButtonWidget {
             StyleId = "Secondary",
             Text = title,
             Constraints = { Height = 46 },
@@ -122,7 +122,5 @@ internal class DebugPageWidget : DefaultPageWidgetBase {
                 action();
             } 
         };
-
-        return but;
     }
 }
