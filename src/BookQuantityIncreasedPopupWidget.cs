@@ -24,7 +24,7 @@ namespace CalroVio.NewPages
         public BookQuantityIncreasedPopupWidget(ImageRepository imageRepository)
         {
             var popupBackground = new BorderWidget() { Radius = 6, FillColor = (255, 255, 255) };
-            var imageBackground = new BorderWidget() { FillColor = (242, 245, 250), Radius = 3 };
+            var imageBackground = new BorderWidget() { FillColor = ImageRepository.ColorBlue_f2f5fa, Radius = 3 };
             _image = new ImageWithAutoLoadWidget(imageRepository)
             {
                 ImageAlignment = ImageAlignment.AspectFit
@@ -54,7 +54,7 @@ namespace CalroVio.NewPages
             var labelISBN = new TextWidget
             {
                 Text = "ISBN13: ",
-                TextColor = (0, 0, 0, 102),
+                TextColor = ImageRepository.ColorBlackText40,
                 FontSize = 14,
                 Font = imageRepository.Normal,
                 HorizontalTextAlignment = TextAlignment.Leading,
@@ -66,7 +66,7 @@ namespace CalroVio.NewPages
             _isbn = new TextWidget
             {
                 Text = "9780123456789",
-                TextColor = (0, 0, 0, 204),
+                TextColor = ImageRepository.ColorBlackText80,
                 FontSize = 14,
                 Font = imageRepository.Normal,
                 HorizontalTextAlignment = TextAlignment.Leading

@@ -53,7 +53,7 @@ namespace CalroVio.NewPages
             var frame3 = new ImageWidget { Image = imageRepository.GetImage("camera_frame_3.png"), Constraints = { Size = (20, 20), Right = 0, Top = 0 } };
             var frame4 = new ImageWidget { Image = imageRepository.GetImage("camera_frame_4.png"), Constraints = { Size = (20, 20), Left = 0, Top = 0 } };
 
-            var line = new BorderWidget { Constraints = { Left = 0, Right = 0, Height = 2 }, FillColor = (219, 68, 55), Radius = 1 };
+            var line = new BorderWidget { Constraints = { Left = 0, Right = 0, Height = 2 }, FillColor = ImageRepository.ColorRed, Radius = 1 };
 
             _rect = new OverflowWidget
             {

@@ -25,7 +25,7 @@ internal class KeyValuePairWidget : OverflowWidget {
             Text = ": ",
             HorizontalTextAlignment = TextAlignment.Start,
             FontSize = 14,
-            TextColor = (0, 0, 0, 102)
+            TextColor = ImageRepository.ColorBlackText40
         };
         // Both texts hug their content so the value starts right after the label in the stack.
         _label.AutoHug();
@@ -33,7 +33,7 @@ internal class KeyValuePairWidget : OverflowWidget {
         _value = new TextWidget {
             HorizontalTextAlignment = TextAlignment.Start,
             FontSize = 14,
-            TextColor = (0, 0, 0, 204)
+            TextColor = ImageRepository.ColorBlackText80
         };
         _value.AutoHug();
 
